@@ -1319,7 +1319,7 @@ namespace GPS2BlueA201
 							if(NmeaInterpreter.IsValid(curmess))
 							{
 								DateTime dt=DateTime.UtcNow;
-								if(NmeaInterpreter.ParseGPRMC(curmess,ref dt))
+								if(isZDA?NmeaInterpreter.ParseGPZDA(curmess,ref dt):NmeaInterpreter.ParseGPRMC(curmess,ref dt))
 								{
 									// correctionms is GPS time minus device time, measured just
 									// before the clock is set. It is positive when the device
