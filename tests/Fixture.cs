@@ -23,7 +23,8 @@ public class Fixture : IDisposable
 {
 	public static readonly string Bin = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
 	public static readonly byte[] Sample = File.ReadAllBytes(Path.Combine(Bin, "sample.nmea"));
-	public readonly string Dir = Path.Combine(Path.GetTempPath(), "gps2blue-" + Guid.NewGuid().ToString("N"));
+	/// <summary>The run folder; kept for the whole run, as Mono's file dialogs go back to the last one.</summary>
+	public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gps2blue-" + Guid.NewGuid().ToString("N"));
 	public MainForm Form;
 	public SerialPort Gps, Bt, Gid;
 	private readonly List<Process> socats = new List<Process>();
@@ -68,10 +69,11 @@ public class Fixture : IDisposable
 		Press(F<object>(name));
 	}
 
-	public static void Press(object item)
+	/// <summary>Clicks the item, or raises another event of a control (there being no window manager).</summary>
+	public static void Press(object item, string raise = "OnClick")
 	{
 		if (item is MenuItem) ((MenuItem)item).PerformClick();
-		else typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item, new object[] { EventArgs.Empty });
+		else item.GetType().GetMethod(raise, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item, new object[] { EventArgs.Empty });
 	}
 
 	public string Lines
@@ -115,6 +117,16 @@ public class Fixture : IDisposable
 		timer.Start();
 	}
 
+	/// <summary>Answers the next Save As dialog with the path.</summary>
+	public static void SaveAs(string path)
+	{
+		OnDialog<Form>(dialog =>
+		{
+			dialog.Controls.OfType<ComboBox>().First(box => box.Text.StartsWith("GPS_")).Text = path;
+			Press(dialog.Controls.OfType<Button>().First(button => button.Text == "Save"));
+		});
+	}
+
 	/// <summary>A control of a dialog, by its field name.</summary>
 	public static T Field<T>(Form form, string name)
 	{
@@ -132,7 +144,7 @@ public class Fixture : IDisposable
 	public static string Receive(SerialPort port, string text)
 	{
 		string got = "";
-		Until(() => (got += port.ReadExisting()).Contains(text));
+		Until(() => (got += port.BytesToRead > 0 ? port.ReadExisting() : "").Contains(text));
 		return got;
 	}
 
@@ -165,6 +177,6 @@ public class Fixture : IDisposable
 		foreach (SerialPort port in new[] { Gps, Bt, Gid }) port.Close();
 		foreach (Process socat in socats) { socat.Kill(); socat.WaitForExit(); }
 		Directory.SetCurrentDirectory(Bin);
-		Directory.Delete(Dir, true);
+		foreach (string file in Directory.GetFiles(Dir)) File.Delete(file);
 	}
 }

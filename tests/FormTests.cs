@@ -72,7 +72,7 @@ public class FormTests : IDisposable
 	public void TomtomPoiAppendsTheOv2RecordBesideTheMapAndCopiesTheBitmap()
 	{
 		rig.Start();
-		string map = Path.Combine(rig.Dir, "map.pna");
+		string map = Path.Combine(Fixture.Dir, "map.pna");
 		File.WriteAllText(map, "");
 		bool emptyNameRefused = false, latitudeRefused = false;
 		string name = null;
@@ -81,7 +81,7 @@ public class FormTests : IDisposable
 			dialog.textPOIpathname.Text = map;
 			Fixture.OnDialog<Form>(message => message.Close());
 			Fixture.Press(Fixture.Field<Button>(dialog, "buttonCreatePOI"));
-			emptyNameRefused = !File.Exists(Path.Combine(rig.Dir, "GPS2Blue.bmp"));
+			emptyNameRefused = !File.Exists(Path.Combine(Fixture.Dir, "GPS2Blue.bmp"));
 			Fixture.Field<TextBox>(dialog, "textLatDeg").Text = "91";
 			latitudeRefused = !dialog.ValidateChildren();
 			Fixture.Field<TextBox>(dialog, "textLongMin").Text = "30";
@@ -102,7 +102,7 @@ public class FormTests : IDisposable
 		byte[] text = Encoding.Default.GetBytes(name);
 		byte[] record = new byte[] { 2 }.Concat(BitConverter.GetBytes(14 + text.Length)).Concat(BitConverter.GetBytes(-550000))
 			.Concat(BitConverter.GetBytes(-5025000)).Concat(text).Concat(new byte[] { 0 }).ToArray();
-		Assert.Equal(record, File.ReadAllBytes(Path.Combine(rig.Dir, "GPS2Blue.ov2")));
-		Assert.Equal(File.ReadAllBytes(Path.Combine(Fixture.Bin, "GPS2Blue.bmp")), File.ReadAllBytes(Path.Combine(rig.Dir, "GPS2Blue.bmp")));
+		Assert.Equal(record, File.ReadAllBytes(Path.Combine(Fixture.Dir, "GPS2Blue.ov2")));
+		Assert.Equal(File.ReadAllBytes(Path.Combine(Fixture.Bin, "GPS2Blue.bmp")), File.ReadAllBytes(Path.Combine(Fixture.Dir, "GPS2Blue.bmp")));
 	}
 }

@@ -1239,7 +1239,7 @@ namespace GPS2BlueA201
 		private AbortThreadForm dlgthread;
 		private Boolean processingDone=false;
 		private Boolean isZDA=false;
-		private int correctionms=0;
+		private long correctionms=0;
 		public void AdjustClock()
 		{
 			// Needs exclusive use of the GPS port and of buffer1 and goodnextlog, which the timer
@@ -1326,7 +1326,7 @@ namespace GPS2BlueA201
 									// clock was behind.
 									TimeSpan ts=(dt-DateTime.UtcNow);
 									OpenNETCF.Win32.DateTimeEx.SetSystemTime(dt);
-									correctionms=(int)ts.TotalMilliseconds;
+									correctionms=(long)ts.TotalMilliseconds;
 									processingDone=true;
                                     // The wait dialog belongs to the UI thread, so closing it must
                                     // go through Invoke.
