@@ -7,7 +7,7 @@
 # working folder. Arguments go to the program (autorun).
 set -eu
 top=$(cd "$(dirname "$0")" && pwd)
-dotnet build "$top/src" -nologo -v q -clp:ErrorsOnly
+dotnet build "$top/src" -nologo -v q
 bin=$top/src/bin/Debug/net48
 run=${GPS2BLUE_RUN:-$HOME/gps2blue}
 mkdir -p "$run/registry/LocalMachine/system/currentcontrolset/gps intermediate driver/multiplexer"
