@@ -15,7 +15,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A MainForm as Program.Main starts it, in a folder of its own that holds socat ptys for the
+/// A MainForm as Program.Main starts it, in the run folder, which holds socat ptys for the
 /// GPS receiver (COM2:, far end Gps), the Bluetooth port (COM7:, far end Bt) and the GID (GPD0:,
 /// far end Gid).
 /// </summary>
