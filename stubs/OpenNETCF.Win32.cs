@@ -8,8 +8,7 @@ namespace OpenNETCF.Win32
 	{
 		Unknown = 0,
 		Standard = 1,
-		Daylight = 2,
-		Invalid = -1
+		Daylight = 2
 	}
 
 	/// <summary>
