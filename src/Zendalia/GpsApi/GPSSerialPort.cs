@@ -11,6 +11,7 @@ namespace Zendalia.GpsApi
 	public class GPSSerialPort
 	{
 		private SerialPort port;
+		private String gidPortName = "";
 
 		[DllImport("gpsapi")]
 		private static extern IntPtr GPSOpenDevice(IntPtr hNewLocationData, IntPtr hDeviceStateChange, String szDeviceName, int dwFlags);
@@ -24,6 +25,12 @@ namespace Zendalia.GpsApi
 		public GPSSerialPort(String portName, int baudRate)
 		{
 			port = new SerialPort(portName, baudRate, Parity.None, 8, StopBits.One);
+			RegistryKey key = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\GPS Intermediate Driver\\Multiplexer");
+			if (key != null)
+			{
+				gidPortName = key.GetValue("DriverInterface", "") as String ?? "";
+				key.Close();
+			}
 		}
 
 		public String PortName
@@ -39,24 +46,17 @@ namespace Zendalia.GpsApi
 		}
 
 		/// <summary>
-		/// The GID's multiplexed port, "" when the GID is not installed.
+		/// The GID's multiplexed port, "" when the GID is not installed; read once, as IsGID runs on
+		/// every read of the status.
 		/// </summary>
 		public String GIDportname
 		{
-			get
-			{
-				RegistryKey key = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\GPS Intermediate Driver\\Multiplexer");
-				if (key == null) return "";
-				String name = key.GetValue("DriverInterface", "") as String;
-				key.Close();
-				return name == null ? "" : name;
-			}
+			get { return gidPortName; }
 		}
 
 		public bool IsGID()
 		{
-			String gid = GIDportname;
-			return gid != "" && String.Compare(port.PortName, gid, true) == 0;
+			return gidPortName != "" && String.Compare(port.PortName, gidPortName, true) == 0;
 		}
 
 		/// <summary>
