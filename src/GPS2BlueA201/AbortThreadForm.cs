@@ -39,6 +39,7 @@ namespace GPS2BlueA201
 			this.ClientSize = new System.Drawing.Size(240, 90);
 			this.Controls.Add(this.labelWait);
 			this.Controls.Add(this.buttonAbort);
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Name = "AbortThreadForm";
 			this.Text = "Adjust PDA clock";
 			this.ResumeLayout(false);

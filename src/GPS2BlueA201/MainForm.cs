@@ -612,6 +612,7 @@ namespace GPS2BlueA201
             this.Controls.Add(this.btnStop);
             this.Controls.Add(this.btnStart);
             this.Controls.Add(this.btnClear);
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.Menu = this.mainMenu1;
             this.Name = "MainForm";
             this.Text = "GPS2Blue";

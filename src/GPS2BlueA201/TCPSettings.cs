@@ -94,6 +94,7 @@ namespace GPS2BlueA201
 			this.Controls.Add(this.textBoxPort);
 			this.Controls.Add(this.buttonOK);
 			this.Controls.Add(this.buttonCancel);
+			this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.Name = "TCPSettings";
 			this.Text = "Remote TCP/IP settings";
 			this.ResumeLayout(false);

@@ -443,6 +443,7 @@ namespace GPS2BlueA201
             this.ClientSize = new System.Drawing.Size(240, 268);
             this.Controls.Add(this.panelCoord);
             this.Controls.Add(this.panel1);
+            this.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.KeyPreview = true;
             this.Menu = this.mainMenu1;
             this.MinimizeBox = false;
