@@ -1,15 +1,15 @@
 #!/usr/bin/env bash
-# Starts GPS2Blue on this machine with stand-ins for the Windows Mobile device's hardware:
-#   COM2:  the GPS receiver, fed stubs/sample.nmea in a loop; what GPS2Blue sends it lands in gps-received.txt
+# Starts the GPS forwarder on this machine with stand-ins for the Windows Mobile device's hardware:
+#   COM2:  the GPS receiver, fed stubs/sample.nmea in a loop; what the program sends it lands in gps-received.txt
 #   COM7:  the Bluetooth serial port; its peer is the pty bt-peer (cat bt-peer / echo ... > bt-peer)
 #   GPD0:  the GPS Intermediate Driver's port (registry key under registry/), fed like COM2:
-# All of them live in the run folder, $GPS2BLUE_RUN (default ~/gps2blue), which is the program's
+# All of them live in the run folder, $GPS_RUN (default ~/gps-run), which is the program's
 # working folder. Arguments go to the program (autorun).
 set -eu
 top=$(cd "$(dirname "$0")" && pwd)
 dotnet build "$top/src" -nologo -v q
 bin=$top/src/bin/Debug/net48
-run=${GPS2BLUE_RUN:-$HOME/gps2blue}
+run=${GPS_RUN:-$HOME/gps-run}
 mkdir -p "$run/registry/LocalMachine/system/currentcontrolset/gps intermediate driver/multiplexer"
 cd "$run"
 printf '<values>\n<value name="DriverInterface" type="string">GPD0:</value>\n</values>\n' \
@@ -28,5 +28,6 @@ export GPSAPI_POSITION=${GPSAPI_POSITION:-4807.038,1131.0,9,8}
 if [ -n "${DISPLAY:-}" ]; then
 	mono "$bin/GPS2BlueA201.exe" "$@"
 else
-	xvfb-run -a mono "$bin/GPS2BlueA201.exe" "$@"
+	# A window manager, so that the form is activated (the GID status updates only while it is).
+	xvfb-run -a sh -c 'openbox & exec mono "$0" "$@"' "$bin/GPS2BlueA201.exe" "$@"
 fi
