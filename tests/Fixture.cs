@@ -24,7 +24,7 @@ public class Fixture : IDisposable
 	public static readonly string Bin = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
 	public static readonly byte[] Sample = File.ReadAllBytes(Path.Combine(Bin, "sample.nmea"));
 	/// <summary>The run folder; kept for the whole run, as Mono's file dialogs go back to the last one.</summary>
-	public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gps2blue-" + Guid.NewGuid().ToString("N"));
+	public static readonly string Dir = Path.Combine(Path.GetTempPath(), "gps-run-" + Guid.NewGuid().ToString("N"));
 	public MainForm Form;
 	public SerialPort Gps, Bt, Gid;
 	private readonly List<Process> socats = new List<Process>();
