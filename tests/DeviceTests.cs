@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Windows.Forms;
 using GPS2BlueA201;
 using Xunit;
@@ -41,6 +42,7 @@ public class DeviceTests : IDisposable
 	public void TcpIpWithAManualAddressSendsTheStreamToTheServer()
 	{
 		TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+		server.Server.ReceiveBufferSize = 1;
 		server.Start();
 		rig.Start();
 		Fixture.OnDialog<TCPSettings>(dialog =>
@@ -61,6 +63,20 @@ public class DeviceTests : IDisposable
 			string got = "";
 			Fixture.Until(() => (got += client.Available > 0 ? Encoding.ASCII.GetString(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length)) : "").Contains("$GPZDA"));
 			Assert.Equal(Sample, got);
+			// More than the sockets hold, read late: each read must be sent before the next reuses the buffer.
+			rig.F<Socket>("TCPPort").SendBufferSize = 1;
+			StringBuilder stream = new StringBuilder();
+			for (int i = 0; i < 1000; i++) stream.Append("$GPTXT,01,01,01," + i + "*00\r\n");
+			MemoryStream late = new MemoryStream();
+			Thread reader = new Thread(() =>
+			{
+				Thread.Sleep(3000);
+				while (late.Length < stream.Length) late.Write(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length));
+			}) { IsBackground = true };
+			reader.Start();
+			Feed(stream.ToString());
+			Fixture.Until(() => !reader.IsAlive, 30000);
+			Assert.Equal(stream.ToString(), Encoding.ASCII.GetString(late.ToArray()));
 		}
 		Assert.Contains("Connecting to 127.0.0.1", rig.Lines);
 		server.Stop();

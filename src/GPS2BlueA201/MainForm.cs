@@ -30,6 +30,7 @@ namespace GPS2BlueA201
         private System.Windows.Forms.Label label3;
         private System.Windows.Forms.ComboBox cmbSpeed;
 		private static ManualResetEvent sendDone = new ManualResetEvent(false);
+		private static Boolean sendFailed;
 		private System.Windows.Forms.MenuItem menuLogging;
 		private System.Windows.Forms.CheckBox chkRedirect;
 		private System.Windows.Forms.MenuItem chkStopIn;
@@ -696,6 +697,8 @@ namespace GPS2BlueA201
                     }
                     catch
                     {
+                        // The socket of the failed attempt is closed; the next tick makes a new one.
+                        if (TCPPort != null) TCPPort.Close();
                         lstResults.TopIndex = lstResults.Items.Add("Problem connecting to TCP/IP");
                     }
                 }
@@ -784,6 +787,8 @@ namespace GPS2BlueA201
                         }
                         if(TCPPortOpened)
                         {
+                            sendDone.Reset();
+                            sendFailed = false;
                             TCPPort.BeginSend(buffer1,0,nb,SocketFlags.None, new AsyncCallback(SendCallback), TCPPort);
                         }
                         if (lograw)
@@ -847,8 +852,13 @@ namespace GPS2BlueA201
                         }
                         if (!stopBT&&bluetoothPort.DsrHolding) bluetoothPort.Write(buffer1, 0, nb);
                         // Blocks until SendCallback signals, so the buffer is not overwritten by
-                        // the next read while BeginSend may still be using it.
-                        if(TCPPortOpened) sendDone.WaitOne();
+                        // the next read while BeginSend may still be using it. A failed send is
+                        // raised here, which closes the TCP/IP port.
+                        if(TCPPortOpened)
+                        {
+                            sendDone.WaitOne();
+                            if (sendFailed) throw new SocketException();
+                        }
                     }
                     byte[] bBuf1;
                     if (!stopBT)
@@ -1022,11 +1032,14 @@ namespace GPS2BlueA201
 			try
 			{
 				Socket handler = (Socket)ar.AsyncState;
-
-				// Signal that all bytes have been sent.
+				handler.EndSend(ar);
+			}
+			catch{ sendFailed = true; }
+			finally
+			{
+				// Signal that the send is over, done or failed.
 				sendDone.Set();
 			}
-			catch{}
 		}
 		
 		private void cmbGPS_SelectedIndexChanged(object sender, System.EventArgs e)
