@@ -116,7 +116,7 @@ public class DeviceTests : IDisposable
 	}
 
 	[Fact]
-	public void CompressedLogGunzipsToWhatWasRead()
+	public void CompressedLogGunzipsToWhatWasReadWhenTheProgramExitsWhileLogging()
 	{
 		string log = Path.Combine(Fixture.Dir, "raw.log");
 		rig.Start();
@@ -126,7 +126,8 @@ public class DeviceTests : IDisposable
 		rig.On();
 		Feed(Sample);
 		Fixture.Until(() => rig.F<Label>("labBytesSent").Text == "Bytes: " + Sample.Length);
-		rig.Click("menuLogging");
+		rig.Click("btnStop");
+		rig.Click("menuExit");
 		using (StreamReader reader = new StreamReader(new GZipStream(File.OpenRead(log), CompressionMode.Decompress)))
 			Assert.Equal(Sample, reader.ReadToEnd());
 	}

@@ -186,6 +186,9 @@ namespace GPS2BlueA201
 
 			CXmlSettings xmlSettings = new CXmlSettings();
 
+			// A log still open is closed, so its buffered data (and a gzip file's end) is written.
+			if(lograw) { lograw=false; LogStream.Close(); }
+
 			xmlSettings.Set("sGPSPort",GPSport.PortName);
 			xmlSettings.Set("sBluetoothPort",bluetoothPort.PortName);
 			xmlSettings.Set("iBaudRate",bluetoothPort.BaudRate.ToString());
