@@ -69,7 +69,7 @@ public class FormTests : IDisposable
 	}
 
 	[Fact]
-	public void TomtomPoiAppendsTheOv2RecordBesideTheMapAndCopiesTheBitmap()
+	public void TomtomPoiAppendsTheOv2RecordBesideTheMapAndCopiesTheBitmapButNoPartOfABadOne()
 	{
 		rig.Start();
 		string map = Path.Combine(Fixture.Dir, "map.pna");
@@ -91,6 +91,10 @@ public class FormTests : IDisposable
 			Fixture.Field<ComboBox>(dialog, "comboNS").SelectedIndex = 1;
 			Fixture.Press(Fixture.Field<Button>(dialog, "buttonCreateName"));
 			name = Fixture.Field<TextBox>(dialog, "textPOIName").Text;
+			Fixture.Field<TextBox>(dialog, "textLatMin").Text = "";
+			Fixture.OnDialog<Form>(message => message.Close());
+			Fixture.Press(Fixture.Field<Button>(dialog, "buttonCreatePOI"));
+			Fixture.Field<TextBox>(dialog, "textLatMin").Text = "15";
 			Fixture.OnDialog<Form>(message => message.Close());
 			Fixture.Press(Fixture.Field<Button>(dialog, "buttonCreatePOI"));
 			dialog.Close();

@@ -162,20 +162,22 @@ namespace GPS2BlueA201
             Cursor.Current = Cursors.WaitCursor;
             // copy .bmp from 'Program files\GPS2Blue' to tomtom card
             string pathname = Path.GetDirectoryName(textPOIpathname.Text)+"\\GPS2Blue.bmp";
-            // File.Copy throws when the target exists, so the bitmap is copied only for the first
-            // POI in that folder.
-            if (!File.Exists(pathname))
-            {
-                string modulePath = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-                modulePath = Path.GetDirectoryName(modulePath) + "\\";
-                File.Copy(modulePath + "\\GPS2Blue.bmp", pathname); 
-            }
-            // change .bmp to .ov2
-            pathname=pathname.Replace(".bmp",".ov2");
             try
             {
-                FileStream fileStream = new FileStream(pathname, FileMode.Append, FileAccess.Write, FileShare.Read);
-                BinaryWriter writer = new BinaryWriter(fileStream);
+                // File.Copy throws when the target exists, so the bitmap is copied only for the
+                // first POI in that folder.
+                if (!File.Exists(pathname))
+                {
+                    string modulePath = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
+                    modulePath = Path.GetDirectoryName(modulePath) + "\\";
+                    File.Copy(modulePath + "GPS2Blue.bmp", pathname); 
+                }
+                // change .bmp to .ov2
+                pathname=pathname.Replace(".bmp",".ov2");
+                // The record is put together in memory and appended in one write, so a coordinate
+                // that is not a number leaves the file as it was.
+                MemoryStream record = new MemoryStream();
+                BinaryWriter writer = new BinaryWriter(record);
                 writer.Write((byte)2);
                 // The record size is 1 type byte, 4 length bytes, 4 longitude bytes, 4 latitude
                 // bytes, the name bytes and a trailing zero. A 4-byte name gives 13 + 4 + 1 = 18.
@@ -201,16 +203,17 @@ namespace GPS2BlueA201
                 writer.Write(valend);
                 writer.Write(encodedBytes);
                 writer.Write((byte)0);
+                using (FileStream fileStream = new FileStream(pathname, FileMode.Append, FileAccess.Write, FileShare.Read))
+                    record.WriteTo(fileStream);
                 writer.Close();
-                fileStream.Close();
                 MessageBox.Show("POI added.");
 
             }
-            catch
+            catch (Exception ex)
             {
-                // Every exception from the block above shows this one message. The cursor is reset
-                // after either path.
-                MessageBox.Show(".ov2 file is locked. Please retry later.","Error",MessageBoxButtons.OK,MessageBoxIcon.Exclamation,MessageBoxDefaultButton.Button1);
+                // The error is shown as it is: a locked file, a coordinate that is not a number, a
+                // card that can't be written. The cursor is reset after either path.
+                MessageBox.Show(ex.Message,"Error",MessageBoxButtons.OK,MessageBoxIcon.Exclamation,MessageBoxDefaultButton.Button1);
             }
             Cursor.Current = Cursors.Default;
             return;
