@@ -917,7 +917,7 @@ namespace GPS2BlueA201
                         lstResults.TopIndex=lstResults.Items.Add("Bluetooth Port not connected, waiting...");
                         if (GPSPortOpened)
                         {
-                            GPSport.Close();
+                            CloseGPS();
                             lstResults.TopIndex=lstResults.Items.Add("GPS Port closed, waiting...");
                         }
                         timer1.Interval = 3000;
