@@ -972,13 +972,14 @@ namespace GPS2BlueA201
 		private double WorkaroundGIDBug(double dbl)
 		{
 			// Treats the value as ddmm.mmmm and converts it to decimal degrees. Example: 4530.0
-			// becomes 45.30, so 45 degrees plus 0.30 * 100/60 = 0.5, giving 45.5. Math.Abs
-			// discards the sign, so the result is never negative.
+			// becomes 45.30, so 45 degrees plus 0.30 * 100/60 = 0.5, giving 45.5. The sign is
+			// put back after the conversion, so south and west stay negative.
+			int sign=(dbl<0?-1:1);
 			dbl/=100;
 			dbl=Math.Abs(dbl);
 			int intpart=(int)dbl;
 			double decpart=((dbl-intpart)*(100.0/60));
-			return ((intpart+decpart));
+			return sign*((intpart+decpart));
 		}
 		
 		private void GetRequest_Load(object sender, System.EventArgs e)
