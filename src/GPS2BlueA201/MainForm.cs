@@ -43,7 +43,7 @@ namespace GPS2BlueA201
 		private System.Windows.Forms.MenuItem menuClockRMC;
 		private System.Windows.Forms.MenuItem menuDisableTurnOff;
 		private System.Windows.Forms.MenuItem menuExit;
-		private byte[] buffer1 = new byte[4096];
+		private byte[] buffer1 = new byte[BUFLENGTH];
 		private System.Windows.Forms.ImageList imageListLED;
 		private System.Windows.Forms.PictureBox pictureBoxLED;
 		private System.Windows.Forms.Label labelSV;
@@ -737,7 +737,7 @@ namespace GPS2BlueA201
                         timer1.Interval = 500;
                     }
                     // Reads at most 4095 bytes into the 4096-byte buffer.
-                    int nb = GPSport.Read(buffer1, 4095);
+                    int nb = GPSport.Read(buffer1, BUFLENGTH - 1);
                     if (nb > 0)
                     {
                         NbSentBytes += nb;
@@ -1321,7 +1321,7 @@ namespace GPS2BlueA201
 
 			while(!processingDone)
 			{
-                int nb = GPSport.Read(buffer1, 4095);
+                int nb = GPSport.Read(buffer1, BUFLENGTH - 1);
                 for (int n = 0; n < nb; n++)
                 {
                     if (goodnextlog == 0)
