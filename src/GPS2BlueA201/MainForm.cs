@@ -179,7 +179,7 @@ namespace GPS2BlueA201
 			base.Dispose( disposing );
 		}
 
-		private void GetRequest_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			string dllpath = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
 			dllpath = System.IO.Path.GetDirectoryName(dllpath)+"\\";
@@ -622,8 +622,8 @@ namespace GPS2BlueA201
             this.Text = "GPS2Blue";
             this.Deactivate += new System.EventHandler(this.MainForm_Deactivate);
             this.Activated += new System.EventHandler(this.MainForm_Activated);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.GetRequest_Closing);
-            this.Load += new System.EventHandler(this.GetRequest_Load);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.MainForm_Closing);
+            this.Load += new System.EventHandler(this.MainForm_Load);
             this.ResumeLayout(false);
 
 		}
@@ -982,7 +982,7 @@ namespace GPS2BlueA201
 			return sign*((intpart+decpart));
 		}
 		
-		private void GetRequest_Load(object sender, System.EventArgs e)
+		private void MainForm_Load(object sender, System.EventArgs e)
 		{
 			pictureBoxLED.Image=imageListLED.Images[0];
 
