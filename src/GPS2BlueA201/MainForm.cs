@@ -58,7 +58,7 @@ namespace GPS2BlueA201
 		private Boolean BluePortOpened = false;
 		private Socket TCPPort;
         private System.Windows.Forms.MenuItem menuTCPIPSettings;
-        private MenuItem menuItem3;
+        private MenuItem menuResetSiRF;
         private MenuItem menuColdStart;
         private MenuItem menuWarmStart;
         private MenuItem menuHotStart;
@@ -232,7 +232,7 @@ namespace GPS2BlueA201
             this.menuStatus = new System.Windows.Forms.MenuItem();
             this.menuGetMyIP = new System.Windows.Forms.MenuItem();
             this.menuTCPIPSettings = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.menuResetSiRF = new System.Windows.Forms.MenuItem();
             this.menuColdStart = new System.Windows.Forms.MenuItem();
             this.menuWarmStart = new System.Windows.Forms.MenuItem();
             this.menuHotStart = new System.Windows.Forms.MenuItem();
@@ -293,7 +293,7 @@ namespace GPS2BlueA201
             menuFile.MenuItems.Add(this.menuStatus);
             menuFile.MenuItems.Add(this.menuGetMyIP);
             menuFile.MenuItems.Add(this.menuTCPIPSettings);
-            menuFile.MenuItems.Add(this.menuItem3);
+            menuFile.MenuItems.Add(this.menuResetSiRF);
             menuFile.MenuItems.Add(this.menuGIDBug);
             menuFile.MenuItems.Add(this.menuDecrypt);
             menuFile.Text = "&File";
@@ -350,13 +350,13 @@ namespace GPS2BlueA201
             this.menuTCPIPSettings.Text = "&Remote TCP/IP settings...";
             this.menuTCPIPSettings.Click += new System.EventHandler(this.menuTCPIPSettings_Click);
             // 
-            // menuItem3
+            // menuResetSiRF
             // 
-            this.menuItem3.MenuItems.Add(this.menuColdStart);
-            this.menuItem3.MenuItems.Add(this.menuWarmStart);
-            this.menuItem3.MenuItems.Add(this.menuHotStart);
-            this.menuItem3.MenuItems.Add(this.menuFactoryReset);
-            this.menuItem3.Text = "Reset S&iRF chipset";
+            this.menuResetSiRF.MenuItems.Add(this.menuColdStart);
+            this.menuResetSiRF.MenuItems.Add(this.menuWarmStart);
+            this.menuResetSiRF.MenuItems.Add(this.menuHotStart);
+            this.menuResetSiRF.MenuItems.Add(this.menuFactoryReset);
+            this.menuResetSiRF.Text = "Reset S&iRF chipset";
             // 
             // menuColdStart
             // 
