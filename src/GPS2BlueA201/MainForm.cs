@@ -1102,7 +1102,7 @@ namespace GPS2BlueA201
 				int count=ctrl.Items.Count;
 				for(int i=0;i<count;i++)
 				{
-					String item=(String)ctrl.GetItemText(ctrl.Items[i]);
+					String item=ctrl.GetItemText(ctrl.Items[i]);
 					if(String.Compare(s,0,item,0,s.Length,true)==0)
 						return i;
 				}
@@ -1427,7 +1427,7 @@ namespace GPS2BlueA201
 				{
 					if(sAddress.LastIndexOf(':')!=-1 && sAddress.Length > sAddress.LastIndexOf(':')+4)
 						sAddress=sAddress.Remove(0,sAddress.LastIndexOf(':')+1);
-					lstResults.TopIndex = lstResults.Items.Add("* "+sAddress.ToString());
+					lstResults.TopIndex = lstResults.Items.Add("* "+sAddress);
 				}
 			} 
 

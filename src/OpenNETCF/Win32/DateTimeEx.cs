@@ -34,9 +34,7 @@ namespace OpenNETCF.Win32
 
 		public static TimeZoneState GetTimeZoneInformation (ref TimeZoneInformation tzi)
 		{
-			TimeZoneState tzs = GetTimeZoneInformationCE((byte[])tzi);
-
-			return tzs;
+			return GetTimeZoneInformationCE((byte[])tzi);
 		}
 
 		/// <summary>
