@@ -43,20 +43,20 @@ namespace GPS2BlueA201
 		/// </summary>
 		private void menuTranslate_Click(object sender, System.EventArgs e)
 		{	
-			string str1="",str2;
+			string translated="",hint;
 			char c;
-			str2=textOrig.Text;
-			for(int i=0;i<str2.Length;i++)
+			hint=textOrig.Text;
+			for(int i=0;i<hint.Length;i++)
 			{
-				c=str2[i];
+				c=hint[i];
 				if((c>='a' && c<='m')||(c>='A' && c<='M'))
-					str1+=System.Convert.ToChar(c+13);
+					translated+=System.Convert.ToChar(c+13);
 				else if((c>='n' && c<='z')||(c>='N' && c<='Z'))
-					str1+=System.Convert.ToChar(c-13);
+					translated+=System.Convert.ToChar(c-13);
 				else
-					str1+=c;
+					translated+=c;
 			}
-			textFinal.Text=str1;
+			textFinal.Text=translated;
 		}
 
 		private void menuPaste_Click(object sender, System.EventArgs e)

@@ -9,7 +9,7 @@ using System.ComponentModel;
 namespace GPS2BlueA201
 {
     /// <summary>
-    /// User can add a POI into the POI file on the TomtTom storage card. Code is quite
+    /// User can add a POI into the POI file on the TomTom storage card. Code is quite
    /// dirty but it works. ;) Enjoy ...
     /// </summary>
     public class TomtomPOI : System.Windows.Forms.Form
@@ -91,11 +91,11 @@ namespace GPS2BlueA201
         /// Returns true only when the text parses as a number from 0 to max inclusive. Empty or
         /// non-numeric text throws inside Convert and yields false.
         /// </summary>
-        private static bool CheckIfTextBoxValid(TextBox myTextBox1,double max)
+        private static bool CheckIfTextBoxValid(TextBox textBox,double max)
         {
             try
             {
-                double val = Convert.ToDouble(myTextBox1.Text);
+                double val = Convert.ToDouble(textBox.Text);
                 if ((val < 0) || (val > max))
                     return (false);
             }
@@ -182,25 +182,25 @@ namespace GPS2BlueA201
                 // The record size is 1 type byte, 4 length bytes, 4 longitude bytes, 4 latitude
                 // bytes, the name bytes and a trailing zero. A 4-byte name gives 13 + 4 + 1 = 18.
                 writer.Write(13 + encodedBytes.GetLength(0) + 1);
-                Int32 valend;
+                Int32 coordinate;
                 // Coordinates are stored in hundred-thousandths of a degree: 5°30' gives 500000 +
                 // 50000 = 550000.
-                valend = Convert.ToInt32(Convert.ToDouble(textLongDeg.Text) * 100000.0);
-                valend = valend + Convert.ToInt32((Convert.ToDouble(textLongMin.Text) / 60.0) * 100000.0);
+                coordinate = Convert.ToInt32(Convert.ToDouble(textLongDeg.Text) * 100000.0);
+                coordinate = coordinate + Convert.ToInt32((Convert.ToDouble(textLongMin.Text) / 60.0) * 100000.0);
                 // Index 1 is "W" in the designer list and makes the longitude negative.
                 if (comboEO.SelectedIndex == 1)
                 {
-                    valend = -1 * valend;
+                    coordinate = -1 * coordinate;
                 }
-                writer.Write(valend);
-                valend = Convert.ToInt32(Convert.ToDouble(textLatDeg.Text) * 100000.0);
-                valend = valend + Convert.ToInt32((Convert.ToDouble(textLatMin.Text) / 60.0) * 100000.0);
+                writer.Write(coordinate);
+                coordinate = Convert.ToInt32(Convert.ToDouble(textLatDeg.Text) * 100000.0);
+                coordinate = coordinate + Convert.ToInt32((Convert.ToDouble(textLatMin.Text) / 60.0) * 100000.0);
                 // Index 1 is "S" and makes the latitude negative.
                 if (comboNS.SelectedIndex == 1)
                 {
-                    valend = -1 * valend;
+                    coordinate = -1 * coordinate;
                 }
-                writer.Write(valend);
+                writer.Write(coordinate);
                 writer.Write(encodedBytes);
                 writer.Write((byte)0);
                 using (FileStream fileStream = new FileStream(pathname, FileMode.Append, FileAccess.Write, FileShare.Read))
